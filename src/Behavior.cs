@@ -1,0 +1,11 @@
+namespace RoboRancher {
+  /// <summary>
+  /// Movement behaviours a robot can be in.
+  /// </summary>
+  public enum Behavior {
+    Stop,
+    Move,
+    Seek,
+    Attack,
+  }//enum
+}
