@@ -1081,7 +1081,7 @@ namespace RoboRancher
                     // textures loaded in the same order.
                     sprites.Draw(enemytex[(int)enemy.etype], enemy.rect, Color.White);
                     // Segmented rendering for weapon & ammo
-                    if (enemy.weapon != null && (enemy.weapon.wtype == WType.Pew || enemy.weapon.wtype == WType.Beam || enemy.weapon.wtype == WType.Zap))
+                    if (enemy.weapon != null && (enemy.weapon.wtype == WType.PewPew || enemy.weapon.wtype == WType.Beam || enemy.weapon.wtype == WType.Zap))
                     {
                         sprites.Draw(weaptex[(int)enemy.weapon.wtype], enemy.loc, null, Color.White, enemy.weapon.angle, enemy.weapon.center, 2f, SpriteEffects.None, 0f);
                     }
@@ -1102,7 +1102,7 @@ namespace RoboRancher
                 {
                     sprites.Draw(bottex[(int)bot.face], bot.rect, bot.identified ? Color.White : Color.CornflowerBlue);
                     // Segmented rendering for weapon & ammo
-                    if (bot.weapon != null && (bot.weapon.wtype == WType.Pew || bot.weapon.wtype == WType.Beam || bot.weapon.wtype == WType.Zap))
+                    if (bot.weapon != null && (bot.weapon.wtype == WType.PewPew || bot.weapon.wtype == WType.Beam || bot.weapon.wtype == WType.Zap))
                     {
                         sprites.Draw(weaptex[(int)bot.weapon.wtype], bot.loc, null, bot.identified ? Color.White : Color.CornflowerBlue, bot.weapon.angle, bot.weapon.center, 2f, SpriteEffects.None, 0f);
                     }
