@@ -1001,7 +1001,7 @@ namespace RoboRancher
             if (hltick > Math.PI) hltick -= (float)Math.PI;
             Color sine = new Color(.5f, .5f + .5f * (float)Math.Sin(hltick), .5f);
 
-            sprites.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.Default, RasterizerState.CullCounterClockwise);
+            sprites.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.Default, RasterizerState.CullCounterClockwise);
 
             if (gamestate == GameState.Running)
             {
