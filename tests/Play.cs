@@ -46,6 +46,14 @@ namespace RoboRancher.Tests
             }
         }
 
+        /// <summary>
+        /// Whether the game has told its platform to end the run loop.
+        /// </summary>
+        public bool Exiting
+        {
+            get { return (int)platform.GetType().GetField("_isExiting", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(platform) > 0; }
+        }
+
         public static void X(string args)
         {
             Process.Start("xdotool", args).WaitForExit();
@@ -96,6 +104,16 @@ namespace RoboRancher.Tests
             Click(400, 425);
             // The game ignores the arena for 30 updates after New Game.
             Step(30);
+        }
+
+        /// <summary>
+        /// Adds a robot with middling genes and a weapon, as a new game's robots have.
+        /// </summary>
+        public Robot AddBot(float x, float y, Chamber chamber)
+        {
+            Robot bot = new Robot(new Vector2(x, y), chamber, new float[5] { 0.3f, 0.3f, 0.3f, 0.3f, 0.3f });
+            Bots.Add(bot);
+            return bot;
         }
 
         public List<Robot> Bots
