@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Xunit;
-using RoboRancher;
 
 // Every test opens the game's one window, so they run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -72,11 +71,6 @@ namespace RoboRancher.Tests
         public T Get<T>(string name)
         {
             return (T)Field(name).GetValue(Game);
-        }
-
-        public void Set(string name, object value)
-        {
-            Field(name).SetValue(Game, value);
         }
 
         static FieldInfo Field(string name)
