@@ -58,6 +58,13 @@ namespace RoboRancher.Tests
             List<Scrap> scraps = play.Get<List<Scrap>>("scraps");
             Assert.Equal(6, scraps.Count);
             Assert.All(scraps, scrap => Assert.True(test.Contains(scrap.loc)));
+            // Scrap is drawn after the test chamber's floor, so it shows on top of it.
+            Color[] pixel = new Color[1];
+            foreach (Scrap scrap in scraps)
+            {
+                play.Game.GraphicsDevice.GetBackBufferData(new Rectangle(scrap.rect.Center, new Point(1, 1)), pixel, 0, 1);
+                Assert.Contains(pixel[0], new[] { new Color(170, 90, 50), new Color(255, 210, 0) });
+            }
             Enemy tower = Assert.Single(play.Get<List<Enemy>>("enemies"));
             Assert.InRange(tower.loc.X, test.Left, test.Right);
             Assert.True(tower.loc.Y < test.Top);
