@@ -191,7 +191,7 @@ namespace RoboRancher
                 thisrect.Inflate(-1, -1);
                 foreach (Enemy nme in enemies)
                 {
-                    if (this.rect.Intersects(nme.rect))
+                    if (thisrect.Intersects(nme.rect))
                     {
                         // Undoes this frame's step and one more, backing off the enemy before
                         // turning.
