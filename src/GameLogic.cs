@@ -307,9 +307,8 @@ namespace RoboRancher
                 }
 
                 // Scrap pickup logic, including scrap in bot stats
-                foreach (Robot testbot in testbots)
+                foreach (Robot bot in testbots)
                 {
-                    Robot bot = testbot;
                     foreach (Scrap scrap in scraps)
                     {
                         // The pickup radius is 28 pixels from centre to centre. Scrap is marked
@@ -326,9 +325,8 @@ namespace RoboRancher
                 // AI and structure updates in test chamber
 
                 // Enemy AI logic
-                foreach (Enemy e in enemies)
+                foreach (Enemy enemy in enemies)
                 {
-                    Enemy enemy = e;
                     enemy.Tick();
                     enemy.weapon.Tick();
                     // Enemies only aim and fire while at least one bot is in the test chamber.
@@ -340,9 +338,8 @@ namespace RoboRancher
                         // Targeting
                         if (testbots.Count > 1)
                         {
-                            foreach (Robot g in testbots)
+                            foreach (Robot bot in testbots)
                             {
-                                Robot bot = g;
                                 // This picks the nearest test bot. A tie keeps the earlier bot.
                                 if (Vector2.Distance(bot.loc, enemy.loc) < torvec.Length())
                                 {
@@ -388,9 +385,8 @@ namespace RoboRancher
                     }
                     else
                     {
-                        foreach (Robot testbot in testbots)
+                        foreach (Robot bot in testbots)
                         {
-                            Robot bot = testbot;
                             if (Vector2.Distance(shot.loc, bot.loc) < 16 + shot.splash)
                             {
                                 shot.alive = false;
