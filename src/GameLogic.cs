@@ -271,9 +271,9 @@ namespace RoboRancher
                 foreach (Robot bot in bots)
                 {
                     // Check and fire weapon
-                    List<Robot> eject = bots.Where(x => x.chamber == bot.chamber).ToList();
-                    eject.Remove(bot);
-                    bot.Tick(chambers[(int)bot.chamber], eject, enemies, scraps);
+                    List<Robot> buddies = bots.Where(x => x.chamber == bot.chamber).ToList();
+                    buddies.Remove(bot);
+                    bot.Tick(chambers[(int)bot.chamber], buddies, enemies, scraps);
                     if (bot.fired)
                     {
                         bot.fired = false;

@@ -145,17 +145,17 @@ namespace RoboRancher
                         actcd = 10;
                 }
             }
-            Vector2 costx = new Vector2(0, 0);
+            Vector2 step = new Vector2(0, 0);
             if (act == Behavior.Stop)
             {
             }
             else if (act == Behavior.Move)
             {
-                costx = this.Move();
+                step = this.Move();
             }
             else if (act == Behavior.Seek)
             {
-                costx = this.Move();
+                step = this.Move();
                 // Within 28 units counts as reached. A missing target also sends the robot back to
                 // moving north.
                 if (this.tarscrap == null ||
@@ -180,10 +180,10 @@ namespace RoboRancher
                         Console.WriteLine("Collided with buddy, turning...");
                         // Pushes this robot out to 33 units from the buddy, just past the 32-unit
                         // collision distance, so the same pair does not collide again next frame.
-                        Vector2 linenbuddy = Vector2.Subtract(this.loc, bot.loc);
-                        linenbuddy.Normalize();
-                        linenbuddy = Vector2.Multiply(linenbuddy, 33);
-                        this.loc = Vector2.Add(bot.loc, linenbuddy);
+                        Vector2 vlinebuddy = Vector2.Subtract(this.loc, bot.loc);
+                        vlinebuddy.Normalize();
+                        vlinebuddy = Vector2.Multiply(vlinebuddy, 33);
+                        this.loc = Vector2.Add(bot.loc, vlinebuddy);
                         this.Turn();
                     }
                 }
@@ -195,8 +195,8 @@ namespace RoboRancher
                     {
                         // Undoes this frame's step and one more, backing off the enemy before
                         // turning.
-                        this.loc = Vector2.Subtract(this.loc, costx);
-                        this.loc = Vector2.Subtract(this.loc, costx);
+                        this.loc = Vector2.Subtract(this.loc, step);
+                        this.loc = Vector2.Subtract(this.loc, step);
                         this.Turn();
                     }
                 }
@@ -371,21 +371,21 @@ namespace RoboRancher
                     }
                 }
                 Console.WriteLine("Seeking scrap at {0}, distance {1}", tarscrap.loc,Vector2.Distance(loc,tarscrap.loc));
-                Vector2 vlineago = Vector2.Subtract(tarscrap.loc, loc);
+                Vector2 vlinescrap = Vector2.Subtract(tarscrap.loc, loc);
                 // Same 5-unit diagonal dead zone as in Attack. On an empty list the old tarscrap
                 // is kept.
-                if (Math.Abs(Math.Abs(vlineago.X) - Math.Abs(vlineago.Y)) > 5)
+                if (Math.Abs(Math.Abs(vlinescrap.X) - Math.Abs(vlinescrap.Y)) > 5)
                 {
-                    if (Math.Abs(vlineago.X) > Math.Abs(vlineago.Y))
+                    if (Math.Abs(vlinescrap.X) > Math.Abs(vlinescrap.Y))
                     {
-                        if (vlineago.X < 0)
+                        if (vlinescrap.X < 0)
                             this.face = Facing.West;
                         else
                             this.face = Facing.East;
                     }
                     else
                     {
-                        if (vlineago.Y < 0)
+                        if (vlinescrap.Y < 0)
                             this.face = Facing.North;
                         else
                             this.face = Facing.South;
