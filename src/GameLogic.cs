@@ -168,14 +168,14 @@ namespace RoboRancher
             // on one of the other four stats. For example, {0.2, 0.1, 0.1, 0.1, 0.1} becomes {0.2,
             // 0.2, 0.1, 0.1, 0.1} if 1 is drawn.
             tgar[random.Next(1, 5)] += 0.1f;
-            bots.Add(new Robot(new Vector2(random.Next(chambers[2].Left, chambers[2].Right), random.Next(chambers[2].Top, chambers[2].Bottom)), Chamber.Breeding, tgar));
+            bots.Add(new Robot(new Vector2(random.Next(chambers[(int)Chamber.Breeding].Left, chambers[(int)Chamber.Breeding].Right), random.Next(chambers[(int)Chamber.Breeding].Top, chambers[(int)Chamber.Breeding].Bottom)), Chamber.Breeding, tgar));
             // Starting bots are revealed up front so their stats can be shown without a trip to
             // the exam chamber.
             bots[0].identified = true;
 
             float[] tgar2 = new float[5] { 0.1f, 0.1f, 0.2f, 0.1f, 0.1f };
             tgar2[random.Next(1, 5)] += 0.1f;
-            bots.Add(new Robot(new Vector2(random.Next(chambers[2].Left, chambers[2].Right), random.Next(chambers[2].Top, chambers[2].Bottom)), Chamber.Breeding, tgar2));
+            bots.Add(new Robot(new Vector2(random.Next(chambers[(int)Chamber.Breeding].Left, chambers[(int)Chamber.Breeding].Right), random.Next(chambers[(int)Chamber.Breeding].Top, chambers[(int)Chamber.Breeding].Bottom)), Chamber.Breeding, tgar2));
             bots[1].identified = true;
 
             // Spawn in some startup items
@@ -716,7 +716,7 @@ namespace RoboRancher
                 {
                     // Force the bot in the chamber to move to the holding area
                     Console.WriteLine("Get out of there, buddy!");
-                    Vector2 nvec = new Vector2(random.Next(chambers[3].Left, chambers[3].Right), random.Next(chambers[3].Top, chambers[3].Bottom));
+                    Vector2 nvec = new Vector2(random.Next(chambers[(int)Chamber.Holding].Left, chambers[(int)Chamber.Holding].Right), random.Next(chambers[(int)Chamber.Holding].Top, chambers[(int)Chamber.Holding].Bottom));
                     rushhour[0].chamber = Chamber.Holding;
                     rushhour[0].loc = nvec;
                     rushhour[0].actcd = 1;
@@ -874,7 +874,7 @@ namespace RoboRancher
                 if (vals[i] > 1.0f) vals[i] = 1.0f;
             }
             // Place in the holding chamber
-            Vector2 randpoint = new Vector2(random.Next(chambers[3].Left, chambers[3].Right), random.Next(chambers[3].Top, chambers[3].Bottom));
+            Vector2 randpoint = new Vector2(random.Next(chambers[(int)Chamber.Holding].Left, chambers[(int)Chamber.Holding].Right), random.Next(chambers[(int)Chamber.Holding].Top, chambers[(int)Chamber.Holding].Bottom));
             return new Robot(randpoint, Chamber.Holding, vals);
         }
 

@@ -228,7 +228,7 @@ namespace RoboRancher
             {
                 // Facing values step by quarter turns. Subtracting 2 shifts the enum so that its
                 // values become the angles VectorToAngle uses.
-                this.weapon.angle = ((int)face-2) * 1.5707964f;
+                this.weapon.angle = ((int)face-2) * MathHelper.PiOver2;
             }
         }
 
