@@ -1194,8 +1194,7 @@ namespace RoboRancher
         public void DrawBar(SpriteBatch sprites, int topy, int leftx, int rightx, float prog, Color drawcol)
         {
             // The bar width is the span times prog, with no clamping. For example, span 176 and
-            // prog 0.5 gives 88 pixels. Even though the parameter names say topy and leftx,
-            // callers pass the X position first, so the bars are laid out in columns.
+            // prog 0.5 gives 88 pixels.
             int progx = (int)((rightx - leftx) * prog);
             sprites.Draw(bartex, new Rectangle(leftx, topy, progx, 32), drawcol);
         }
